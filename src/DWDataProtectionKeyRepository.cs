@@ -1,0 +1,84 @@
+using Microsoft.AspNetCore.DataProtection.Repositories;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Dynamic;
+using System.Net.Http;
+using System.Text;
+using System.Xml.Linq;
+
+namespace DordaTec.Common
+{
+	/// <summary>
+	/// Data Protection key store kept on the central server rather than on local disk.
+	/// </summary>
+	public class DWDataProtectionKeyRepository : IXmlRepository
+	{
+		public IReadOnlyCollection<XElement> GetAllElements()
+		{
+			List<XElement> result = new List<XElement>();
+			try
+			{
+				using (HttpClient httpClient = new HttpClient())
+				{
+					DordaTecConfig config = DordaTecConfigService.GetConfig();
+
+          httpClient.BaseAddress = new Uri(ServerUrlGenerator.GetAllDataProtectionInfos_Path);
+
+					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent("", Encoding.UTF8, "application/json"));
+					// Blocks on the async call; any HTTP or network failure is logged and
+					// rethrown.
+					HttpResponseMessage httpResponseMessage = postTask.Result;
+					// A non-success status is only logged and yields an empty key list, not an
+					// error.
+					if (httpResponseMessage.IsSuccessStatusCode)
+					{
+						result = JsonConvert.DeserializeObject<List<XElement>>(httpResponseMessage.Content.ReadAsStringAsync().Result);
+					}
+          else
+          {
+            Logger.Log<DWDataProtectionKeyRepository>("Getting protection data is failed", LogLevel.Error);
+          }
+				}
+
+        return new ReadOnlyCollection<XElement>(result);
+      }
+			catch (Exception err)
+			{
+				Logger.Log<DWDataProtectionKeyRepository>("Error to get Data Protection Keys", LogLevel.Error);
+				Logger.ExceptionLog<DWDataProtectionKeyRepository>(err);
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// Sends the key XML and friendly name as JSON; the response status is not checked, so only
+		/// exceptions report a failure.
+		/// </summary>
+		public void StoreElement(XElement element, string friendlyName)
+		{
+			try
+			{
+				dynamic prms = new ExpandoObject();
+				prms.Element = element;
+				prms.Key = friendlyName;
+
+        DordaTecConfig config = DordaTecConfigService.GetConfig();
+				using (HttpClient httpClient = new HttpClient())
+        {
+          httpClient.BaseAddress = new Uri(ServerUrlGenerator.StoreDataProtectionInfo_Path);
+					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent(JsonConvert.SerializeObject(prms).ToString(), Encoding.UTF8, "application/json"));
+					HttpResponseMessage httpResponseMessage = postTask.Result;
+				}
+			}
+			catch (Exception err)
+			{
+				Logger.Log<DWDataProtectionKeyRepository>("Error to save Data Protection Keys", LogLevel.Error);
+				Logger.ExceptionLog<DWDataProtectionKeyRepository>(err);
+				throw;
+			}
+		}
+	}
+}
