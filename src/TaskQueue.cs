@@ -1,4 +1,3 @@
-using DordaTec.Common.Entities.CommonSystem;
 
 namespace DordaTec.Common
 {

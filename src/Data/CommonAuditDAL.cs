@@ -1,5 +1,5 @@
 using DordaTec.Common.Entities;
-using DordaTec.Dapper;
+using Dapper;
 using DordaTec.Dapper.Contrib.Extensions;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using DordaTec.Dapper.Contrib.Extensions;
-using DordaTec.Dapper;
+using Dapper;
 using DordaTec.Common.Entities;
 using System;
 using System.Collections.Generic;

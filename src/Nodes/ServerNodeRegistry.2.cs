@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using DordaTec.Common.Config;
-using DordaTec.Common.Extensions;
-using DordaTec.Common.Log;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using StackExchange.Redis;

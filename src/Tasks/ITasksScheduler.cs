@@ -1,4 +1,3 @@
-using DordaTec.Common.Entities.CommonSystem;
 using System.Net.Http;
 
 namespace DordaTec.Common.Tasks
