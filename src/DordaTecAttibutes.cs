@@ -34,10 +34,10 @@ namespace DordaTec.Common
     public class DWAuditClearValueAttribute : Attribute
     {
         /// <summary>
-        /// OnValue is dynamic so any constant type can be given; it is compared at runtime against
-        /// the field named by OnField.
+        /// OnValue is taken as object so any constant type can be given (an attribute parameter
+        /// cannot be dynamic); it is compared at runtime against the field named by OnField.
         /// </summary>
-        public DWAuditClearValueAttribute(string OnField, dynamic OnValue)
+        public DWAuditClearValueAttribute(string OnField, object OnValue)
         {
             this.OnField = OnField;
             this.OnValue = OnValue;
