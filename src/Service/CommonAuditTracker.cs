@@ -85,10 +85,11 @@ namespace DordaTec.Common.Service
 
             try
             {
-                var result = PutIntoDB();
+                var data = new List<T>();
+                var result = PutIntoDB(data);
                 if (!result)
                 {
-                    PutIntoErrorLogger();
+                    PutIntoErrorLogger(data);
                 }
 
                 return true;
@@ -107,11 +108,10 @@ namespace DordaTec.Common.Service
             return Push();
         }
 
-        private bool PutIntoDB()
+        private bool PutIntoDB(List<T> data)
         {
             try
             {
-                List<T> data = new List<T>();
                 // Snapshot and clear under the same lock so entries added concurrently are either
                 // in this batch or kept for the next, never lost or written twice.
                 lock (_locker)
@@ -135,11 +135,10 @@ namespace DordaTec.Common.Service
             return false;
         }
 
-        private void PutIntoErrorLogger()
+        private void PutIntoErrorLogger(List<T> data)
         {
-            // Runs after PutIntoDB has already cleared the list, so this only picks up entries
-            // added in between.
-            List<T> data = new List<T>();
+            // Logs the batch that PutIntoDB could not write, plus the entries added since it took
+            // the list.
             lock (_locker)
             {
                 foreach (var item in _auditInfos)
@@ -170,7 +169,7 @@ namespace DordaTec.Common.Service
                     data.Message = string.Format(" {0} {1}", Message, arguments);
                 // Fire and forget: the write is started but not awaited, so its outcome is not
                 // observed here.
-                auditLogDAL.AddAsync(data).Start();
+                auditLogDAL.AddAsync(data);
             }
             catch (Exception ex)
             {
