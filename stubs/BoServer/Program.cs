@@ -12,9 +12,11 @@ using System.Text.Json;
 var app = WebApplication.Create(args);
 var elements = new ConcurrentQueue<string>();
 
-app.MapPost("/StoreDataProtectionInfo", (JsonElement body) =>
+app.MapPost("/StoreDataProtectionInfo", async (HttpRequest request) =>
 {
-    elements.Enqueue(body.GetProperty("Element").GetRawText());
+    // The body comes from Newtonsoft.Json, which writes the key's XML comment as a /* */ comment.
+    using var body = await JsonDocument.ParseAsync(request.Body, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+    elements.Enqueue(body.RootElement.GetProperty("Element").GetRawText());
     return Results.Ok();
 });
 app.MapPost("/GetAllDataProtectionInfos", () => Results.Text("[" + string.Join(",", elements) + "]", "application/json"));
