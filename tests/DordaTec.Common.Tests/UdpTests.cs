@@ -1,0 +1,65 @@
+using DordaTec.Common.Broadcasting;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace DordaTec.Common.Tests
+{
+    public class UdpTests
+    {
+        const int Port = 5490;
+
+        class Receiver : IBroadcastReceiver
+        {
+            public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
+            public void OnReceive(string datagram) => Received.Enqueue(datagram);
+        }
+
+        // This machine's own address, as the settings' IPAddressPrefix would give it.
+        static readonly string OwnAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString();
+
+        static void WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task Broadcasts_ReachTheReceiverInOrder_AndStopEndsTheThreads()
+        {
+            var receiver = new Receiver();
+            var broadcaster = new UDPBroadcaster(receiver, OwnAddress, Port, Port);
+            broadcaster.Start();
+            WaitUntil(() => { broadcaster.Broadcast("ready"); return receiver.Received.Contains("ready"); });
+
+            broadcaster.Broadcast("one: שלום");
+            await broadcaster.BroadcastAsync("two");
+            await broadcaster.BroadcastAsync(new List<string>(), "not sent");
+            await broadcaster.BroadcastAsync(null, "not sent");
+            await broadcaster.BroadcastAsync(new List<string> { null, OwnAddress }, "three");
+            WaitUntil(() => receiver.Received.Contains("three"));
+
+            Assert.Equal(new[] { "one: שלום", "two", "three" }, receiver.Received.Where(d => d != "ready"));
+            Assert.Equal(OwnAddress, broadcaster.CurrentIP);
+            Assert.True(Task.Run(broadcaster.Stop).Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task PrefixMatchingNoAddress_LogsAndThrowsNothing()
+        {
+            var broadcaster = new UDPBroadcaster(new Receiver(), "999.", null, Port);
+
+            broadcaster.Broadcast("x");
+            await broadcaster.BroadcastAsync("x");
+            Assert.Throws<DordaTecException>(() => broadcaster.CurrentIP);
+        }
+    }
+}
