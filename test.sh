@@ -73,7 +73,7 @@ if [ "${1:-}" = "example" ]; then
   install_missing mysqld_safe mariadb-server
   start_mariadb
   cd examples/AuditExample
-  exec dotnet run
+  ASPNETCORE_ENVIRONMENT="${ASPNETCORE_ENVIRONMENT:-Development}" exec dotnet run
 fi
 
 install_missing mysqld_safe mariadb-server redis-server redis-server

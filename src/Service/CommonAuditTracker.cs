@@ -169,7 +169,7 @@ namespace DordaTec.Common.Service
                     data.Message = string.Format(" {0} {1}", Message, arguments);
                 // Fire and forget: the write is started but not awaited, so its outcome is not
                 // observed here.
-                auditLogDAL.AddAsync(data);
+                _ = auditLogDAL.AddAsync(data);
             }
             catch (Exception ex)
             {
