@@ -52,7 +52,7 @@ SQL
 }
 
 start_redis() {
-  redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --daemonize yes
+  redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --save "" --dir /tmp --daemonize yes
   wait_for Redis "redis-cli -h 127.0.0.1 ping"
 }
 

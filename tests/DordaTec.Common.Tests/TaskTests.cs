@@ -91,14 +91,6 @@ namespace DordaTec.Common.Tests
             }), "TaskMetaData");
         }
 
-        static void WaitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 150 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(condition());
-        }
 
         [Fact]
         public void FirstPass_RunsEveryDueTopLevelResourceInParallel_AndLogsStartedThenFinished()
@@ -108,7 +100,7 @@ namespace DordaTec.Common.Tests
             var parallel = new ConcurrentQueue<bool>();
             var task = new ClientTask(scheduler) { Job = _ => parallel.Enqueue(bothInside.SignalAndWait(TimeSpan.FromSeconds(10))) };
 
-            WaitUntil(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished));
+            Wait.Until(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished), 15);
 
             Assert.Equal(new[] { 1, 2 }, task.Runs.OrderBy(r => r));
             Assert.Equal(new[] { true, true }, parallel);
@@ -125,7 +117,7 @@ namespace DordaTec.Common.Tests
             var unknownScheduler = new TestScheduler();
             var unknown = new UnknownTask(unknownScheduler);
 
-            WaitUntil(() => globalScheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished) && unknownScheduler.Saved.Count >= 2);
+            Wait.Until(() => globalScheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished) && unknownScheduler.Saved.Count >= 2, 15);
 
             Assert.Equal(new[] { 0 }, global.Runs);
             Assert.Empty(disabled.Runs);
@@ -142,7 +134,7 @@ namespace DordaTec.Common.Tests
         {
             var release = new ManualResetEventSlim();
             var task = new ClientTask(new TestScheduler()) { Job = info => { if (info.ResourceID == 1) release.Wait(TimeSpan.FromSeconds(20)); } };
-            WaitUntil(() => task.Runs.Count == 2);
+            Wait.Until(() => task.Runs.Count == 2, 15);
 
             task.CallBack();
             release.Set();
@@ -155,12 +147,12 @@ namespace DordaTec.Common.Tests
         {
             var scheduler = new TestScheduler();
             var task = new ClientTask(scheduler, 1) { Next = _ => DateTime.UtcNow.AddHours(1) };
-            WaitUntil(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished));
+            Wait.Until(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished), 15);
             Assert.Empty(task.Runs);
 
             task.Next = _ => DateTime.UtcNow.AddSeconds(-1);
             task.Signal_DataIsChanged(3);
-            WaitUntil(() => task.Runs.Count > 0);
+            Wait.Until(() => task.Runs.Count > 0, 15);
             Thread.Sleep(2500);
 
             // Resource 1 stays due after its run; resource 2 had no signal and keeps its later time.

@@ -23,14 +23,6 @@ namespace DordaTec.Common.Tests
         // This machine's own address, as the settings' IPAddressPrefix would give it.
         static readonly string OwnAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString();
 
-        static void WaitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(condition());
-        }
 
         [Fact]
         public async Task Broadcasts_ReachTheReceiverInOrder_AndStopEndsTheThreads()
@@ -38,14 +30,14 @@ namespace DordaTec.Common.Tests
             var receiver = new Receiver();
             var broadcaster = new UDPBroadcaster(receiver, OwnAddress, Port, Port);
             broadcaster.Start();
-            WaitUntil(() => { broadcaster.Broadcast("ready"); return receiver.Received.Contains("ready"); });
+            Wait.Until(() => { broadcaster.Broadcast("ready"); return receiver.Received.Contains("ready"); }, 10);
 
             broadcaster.Broadcast("one: שלום");
             await broadcaster.BroadcastAsync("two");
             await broadcaster.BroadcastAsync(new List<string>(), "not sent");
             await broadcaster.BroadcastAsync(null, "not sent");
             await broadcaster.BroadcastAsync(new List<string> { null, OwnAddress }, "three");
-            WaitUntil(() => receiver.Received.Contains("three"));
+            Wait.Until(() => receiver.Received.Contains("three"), 10);
 
             Assert.Equal(new[] { "one: שלום", "two", "three" }, receiver.Received.Where(d => d != "ready"));
             Assert.Equal(OwnAddress, broadcaster.CurrentIP);
