@@ -160,13 +160,15 @@ namespace DordaTec.Common.Service
                         {
                             prevValue = Convert.ChangeType(prevValue, Enum.GetUnderlyingType(prevValue.GetType()));
                         }
+                        // A system field is recorded even when unchanged, unless both values are null.
+                        if (entityField.AuditSystem && prevValue == null && value == null)
+                        {
+                            continue;
+                        }
                         if (!entityField.AuditSystem)
                         {
 
-                            // The AuditSystem test is always false inside this block, so only the
-                            // JSON comparison can skip here.
-                            if ((entityField.AuditSystem && prevValue == null && value == null) ||
-                                  (entityField.AuditComparatorType == JsonComparator.Signature && (new JsonComparator()).IsEqual(prevValue, value)))
+                            if (entityField.AuditComparatorType == JsonComparator.Signature && (new JsonComparator()).IsEqual(prevValue, value))
                             {
                                 continue;
                             }

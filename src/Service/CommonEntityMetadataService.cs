@@ -218,11 +218,12 @@ namespace DordaTec.Common.Service
             if (SubjectID == keyAllSubjects)
             {
                 // The all-subjects entry is filled lazily from the global metadata the first time
-                // a type is asked for.
+                // a known type is asked for.
                 if (ret == null)
                 {
                     ret = EntitiesMetadata[TypeName];
-                    metadata[TypeName] = ret;
+                    if (ret != null)
+                        metadata[TypeName] = ret;
                 }
                 return ret;
             }

@@ -93,6 +93,9 @@ namespace DordaTec.Common.Tests
                 Assert.False(changes.ContainsKey(unchanged), unchanged);
             }
 
+            previous.Revision = current.Revision = null;
+            Assert.DoesNotContain(info.GetAuditData("uid-2").SubData, s => s.FieldName == "Revision");
+
             info.SpecifiedFields = new List<string> { "phone" };
             Assert.Equal(new[] { "Phone" }, info.GetAuditData("uid-2").SubData.Select(s => s.FieldName));
         }

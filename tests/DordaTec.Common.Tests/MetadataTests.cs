@@ -114,6 +114,7 @@ namespace DordaTec.Common.Tests
             Assert.Same(service.GetEntityMetadata("Clinics"), service.GetEntityMetadata<TestClinic>());
 
             int loads = service.Loads;
+            Assert.Null(service.GetEntityMetadata(resource, "NoSuchEntity", new List<int> { 0 }));
             Assert.False(PhoneActive(new List<int> { 5 }));
             Assert.True(PhoneActive(new List<int> { 7 }));
             Assert.True(PhoneActive(new List<int> { 5, 7 }));

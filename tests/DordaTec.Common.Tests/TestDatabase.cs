@@ -32,7 +32,7 @@ namespace DordaTec.Common.Tests
         [DWAudit(force: true), Computed]
         public string Label { get; set; }
         [DWAudit(skipped: true, system: true)]
-        public int Revision { get; set; }
+        public int? Revision { get; set; }
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ namespace DordaTec.Common.Tests
                       `CreatedOn` DATETIME NOT NULL, `ModifiedBy` INT NOT NULL DEFAULT 0, `ModifiedOn` DATETIME NOT NULL,
                       `Phone` VARCHAR(50) NULL, `Kind` INT NOT NULL DEFAULT 0, `BirthDate` DATETIME NULL,
                       `Details` LONGTEXT NULL, `ClinicID` INT NULL, `Remark` VARCHAR(255) NULL,
-                      `Secret_Encrypted` BLOB NULL, `Revision` INT NOT NULL DEFAULT 0);
+                      `Secret_Encrypted` BLOB NULL, `Revision` INT NULL);
                     DROP TABLE IF EXISTS `Odd``Name`;
                     CREATE TABLE `Odd``Name` (`ID` INT NOT NULL AUTO_INCREMENT PRIMARY KEY);");
             }
