@@ -343,11 +343,10 @@ namespace DordaTec.Common.Tasks
                 var error = ValidateErrors(tasksToRun);
                 if (!string.IsNullOrEmpty(error))
                 {
-                    // A Finished entry is written straight after Failed. Finished resets Crashes
-                    // and ErrorMessage, so the failure text does not survive in the stored log.
                     UpdateTaskScheduledStatus(started, DateTime.UtcNow, EnmTaskSchedulerStatus.Failed, error);
                 }
-                UpdateTaskScheduledStatus(started, DateTime.UtcNow, EnmTaskSchedulerStatus.Finished, null);
+                else
+                    UpdateTaskScheduledStatus(started, DateTime.UtcNow, EnmTaskSchedulerStatus.Finished, null);
             }
             catch (Exception ex)
             {
@@ -378,19 +377,21 @@ namespace DordaTec.Common.Tasks
         }
 
         /// <summary>
-        /// ExecuteTask catches and logs exceptions from ExecuteJob, so LastException is set only by
-        /// failures outside it. The resource is always returned to Ready, even if computing the
+        /// ExecuteTask catches and logs exceptions from ExecuteJob and keeps the last one of this
+        /// run in LastException. The resource is always returned to Ready, even if computing the
         /// next time fails.
         /// </summary>
         private void ExecuteTask(TaskRunInfo taskRunInfo)
         {
             try
             {                
+                taskRunInfo.LastException = null;
                 ExecuteJob(taskRunInfo);
             }
             catch (Exception ex)
             {
                 Logger.ExceptionLog(ex);
+                taskRunInfo.LastException = ex;
             }
             finally
             {

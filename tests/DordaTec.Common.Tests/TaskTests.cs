@@ -108,6 +108,23 @@ namespace DordaTec.Common.Tests
         }
 
         [Fact]
+        public void FailingJob_LogsFailed_CountsConsecutiveFailingPasses_UntilACleanPassLogsFinished()
+        {
+            var scheduler = new TestScheduler();
+            bool fail = true;
+            var task = new ClientTask(scheduler) { Job = info => { if (fail && info.ResourceID == 2) throw new InvalidOperationException("job failed"); } };
+            Wait.Until(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Failed), 15);
+
+            task.CallBack();
+            fail = false;
+            task.CallBack();
+
+            const string error = "Detected error on running tasks, (1/2). See logs";
+            Assert.Equal(new[] { (EnmTaskSchedulerStatus.Failed, (int?)1, error), (EnmTaskSchedulerStatus.Failed, 2, error), (EnmTaskSchedulerStatus.Finished, 0, "") },
+                scheduler.Saved.Where(s => s.Status != EnmTaskSchedulerStatus.Started).Select(s => (s.Status, s.Crashes, s.Error)));
+        }
+
+        [Fact]
         public void ClientIndependentTask_RunsOnce_AndDisabledOrMissingMetadataRunsNothing()
         {
             var globalScheduler = new TestScheduler();
