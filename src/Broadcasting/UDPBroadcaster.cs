@@ -145,14 +145,24 @@ namespace DordaTec.Common.Broadcasting
         }
 
         /// <summary>
-        /// The empty broadcast is meant to wake a blocked Receive so the listener loop can see the
-        /// stop flag. Join on the listener thread needs Start to have created it.
+        /// An empty datagram sent to the own listener port wakes its blocked Receive, and a pulse
+        /// wakes the waiting eventer, so both loops see the stop flag. Start must have run.
         /// </summary>
         public void Stop()
         {
             _stopWork = true;
-            Broadcast("");
-            _threadListener.Join();
+            if (_threadListener != null)
+            {
+                using (UdpClient waker = new UdpClient(GetIPAddress(_ipAddressPrefix), _listenerPort.Value))
+                {
+                    waker.Send(new byte[0], 0);
+                }
+                _threadListener.Join();
+            }
+            lock (_locker)
+            {
+                Monitor.Pulse(_locker);
+            }
             _threadEventer.Join();
         }
 

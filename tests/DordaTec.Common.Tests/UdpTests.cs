@@ -45,6 +45,27 @@ namespace DordaTec.Common.Tests
         }
 
         [Fact]
+        public void Stop_EndsASendOnlyBroadcaster_AndOneThatListensOnAnotherPortThanItSends()
+        {
+            var sendOnly = new UDPBroadcaster(new Receiver(), OwnAddress, null, Port + 1);
+            sendOnly.Start();
+            Assert.True(Task.Run(sendOnly.Stop).Wait(TimeSpan.FromSeconds(10)));
+
+            // A listens on Port + 2 and sends to B, which listens on Port + 3.
+            var atB = new Receiver();
+            var a = new UDPBroadcaster(new Receiver(), OwnAddress, Port + 2, Port + 3);
+            var b = new UDPBroadcaster(atB, OwnAddress, Port + 3, Port + 3);
+            a.Start();
+            b.Start();
+            Wait.Until(() => { a.Broadcast("ready"); return atB.Received.Contains("ready"); }, 10);
+
+            Assert.True(Task.Run(a.Stop).Wait(TimeSpan.FromSeconds(10)));
+            Thread.Sleep(200);
+            Assert.DoesNotContain("", atB.Received);
+            Assert.True(Task.Run(b.Stop).Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public async Task PrefixMatchingNoAddress_LogsAndThrowsNothing()
         {
             var broadcaster = new UDPBroadcaster(new Receiver(), "999.", null, Port);
