@@ -241,7 +241,7 @@ namespace DordaTec.Common.Nodes
             }
         }
 
-        // Reads the fresh nodes of one role; a failed index read is logged and yields an empty list.
+        // Reads the fresh nodes of one role; a failed read throws, so GetNodes serves the cached list.
         private List<ServerNode> ReadRoleFromRedis(IDatabase db, string role)
         {
             DateTimeOffset now = DateTimeOffset.UtcNow;
@@ -250,18 +250,9 @@ namespace DordaTec.Common.Nodes
             string zsetKey = NodesZSetKey(role);
             var result = new List<ServerNode>();
 
-            SortedSetEntry[] entries;
-            try
-            {
-                // Only index members scored within the last TTL seconds are fetched; with the
-                // default 90 s TTL and now = 1000, members scored 910 or later are read.
-                entries = db.SortedSetRangeByScoreWithScores(zsetKey, cutoff, double.PositiveInfinity);
-            }
-            catch (Exception ex)
-            {
-                Logger.ExceptionLog<ServerNodeRegistry>(ex);
-                return result;
-            }
+            // Only index members scored within the last TTL seconds are fetched; with the
+            // default 90 s TTL and now = 1000, members scored 910 or later are read.
+            SortedSetEntry[] entries = db.SortedSetRangeByScoreWithScores(zsetKey, cutoff, double.PositiveInfinity);
 
             // The same cutoff as the range query, applied again in process so the freshness rule
             // lives in one pure, testable place.

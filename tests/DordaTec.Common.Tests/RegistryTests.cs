@@ -126,7 +126,7 @@ namespace DordaTec.Common.Tests
         }
 
         [Fact]
-        public void GetNodes_ServesTheLastGoodListWhenRedisCannotBeRead()
+        public void GetNodes_ServesTheLastGoodListWhenRedisIsDownOrAReadFails()
         {
             var registry = ServerNodeRegistry.Default;
             var node = Node("rm-cached", "reports-manager", 1);
@@ -135,9 +135,16 @@ namespace DordaTec.Common.Tests
             Remove(node);
 
             var live = RedisField.GetValue(registry);
-            RedisField.SetValue(registry, new RegistryRedisConnection("127.0.0.1:1"));
+            // Connected, but Redis stops answering: the read times out.
+            var stalled = new RegistryRedisConnection("127.0.0.1:6379,syncTimeout=200");
+            stalled.Connect();
+            RedisField.SetValue(registry, stalled);
             try
             {
+                Db.Execute("CLIENT", "PAUSE", 1000);
+                Assert.Equal("rm-cached", Assert.Single(registry.GetNodes("reports-manager")).NodeId);
+
+                RedisField.SetValue(registry, new RegistryRedisConnection("127.0.0.1:1"));
                 Assert.Equal("rm-cached", Assert.Single(registry.GetNodes("reports-manager")).NodeId);
                 Assert.Empty(registry.GetNodes("pdfsigner"));
             }
