@@ -43,13 +43,13 @@ namespace DordaTec.Common
           {
             DordaTecConfig instance = new DordaTecConfig();
 
-            // If the variable is unset the file name becomes "appsettings..json", and since that
-            // file is not optional the build throws.
+            // The environment's file is required only when the variable names an environment; when
+            // it is unset, as in production, the other sources are read alone.
             var environment = Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT");
             var builder = new ConfigurationBuilder()
               .SetBasePath(System.IO.Directory.GetCurrentDirectory())
               .AddJsonFile("appsettings.json", optional: false, reloadOnChange: true)
-              .AddJsonFile($"appsettings.{environment}.json", optional: false)
+              .AddJsonFile($"appsettings.{environment}.json", optional: string.IsNullOrEmpty(environment))
               .AddJsonFile("hosting.json", optional: true)
               .AddEnvironmentVariables();
 

@@ -1,4 +1,6 @@
 using DordaTec.Common;
+using System;
+using System.Reflection;
 using Xunit;
 
 namespace DordaTec.Common.Tests
@@ -17,6 +19,28 @@ namespace DordaTec.Common.Tests
             Assert.Equal(3, config.DordaTecConfigServer.ServerID);
             Assert.Equal("FromEnvironment", config.DordaTecConfigServer.MobileSuffix);
             Assert.Equal("FromEnvironment", DordaTecConfigService.GetConfiguration()["DordaTecConfigServer:MobileSuffix"]);
+        }
+
+        [Fact]
+        public void Config_WithoutEnvironmentName_ReadsTheOtherFiles()
+        {
+            var instance = typeof(DordaTecConfigService).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var configuration = typeof(DordaTecConfigService).GetField("_configuration", BindingFlags.NonPublic | BindingFlags.Static);
+            var saved = (instance.GetValue(null), configuration.GetValue(null));
+            string environment = Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT");
+            try
+            {
+                instance.SetValue(null, null);
+                Environment.SetEnvironmentVariable("ASPNETCORE_ENVIRONMENT", null);
+
+                Assert.Equal(10, DordaTecConfigService.GetConfig().CacheInterval);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ASPNETCORE_ENVIRONMENT", environment);
+                instance.SetValue(null, saved.Item1);
+                configuration.SetValue(null, saved.Item2);
+            }
         }
 
         [Theory]
