@@ -32,13 +32,13 @@ namespace DordaTec.Common.Tests
             var start = new DateTime(2026, 3, 5, 14, 7, 9, DateTimeKind.Utc);
             string text = NotificationHelper.GenerateRequestedReminder(77, start, start.AddHours(1), "Checkup", "clinic@example.com", "Clinic");
 
-            Assert.StartsWith("BEGIN:VCALENDAR\rVERSION:2.0\rMETHOD:REQUEST\r", text);
-            Assert.Contains("ORGANIZER;CN=Clinic:MAILTO:clinic@example.com\r", text);
-            Assert.Contains("DTSTART:20260305T140709Z\rDTEND:20260305T150709Z\r", text);
-            Assert.Contains("DESCRIPTION:Checkup\r", text);
-            Assert.Contains("SUMMARY:Checkup\r", text);
-            Assert.Contains("UID:DordaTecReminder77\r", text);
-            Assert.EndsWith("END:VEVENT\rEND:VCALENDAR", text);
+            Assert.StartsWith("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nMETHOD:REQUEST\r\n", text);
+            Assert.Contains("ORGANIZER;CN=Clinic:MAILTO:clinic@example.com\r\n", text);
+            Assert.Contains("DTSTART:20260305T140709Z\r\nDTEND:20260305T150709Z\r\n", text);
+            Assert.Contains("DESCRIPTION:Checkup\r\n", text);
+            Assert.Contains("SUMMARY:Checkup\r\n", text);
+            Assert.Contains("UID:DordaTecReminder77\r\n", text);
+            Assert.EndsWith("END:VEVENT\r\nEND:VCALENDAR", text);
         }
 
         [Fact]
