@@ -31,8 +31,8 @@ namespace DordaTec.Common
 					// Blocks on the async call; any HTTP or network failure is logged and
 					// rethrown.
 					HttpResponseMessage httpResponseMessage = postTask.Result;
-					// A non-success status is only logged and yields an empty key list, not an
-					// error.
+					// A non-success status is logged and thrown, so Data Protection does not take it for
+					// an empty key store and make a new key.
 					if (httpResponseMessage.IsSuccessStatusCode)
 					{
 						result = JsonConvert.DeserializeObject<List<XElement>>(httpResponseMessage.Content.ReadAsStringAsync().Result);
@@ -40,6 +40,7 @@ namespace DordaTec.Common
           else
           {
             Logger.Log<DWDataProtectionKeyRepository>("Getting protection data is failed", LogLevel.Error);
+            httpResponseMessage.EnsureSuccessStatusCode();
           }
 				}
 
@@ -54,8 +55,8 @@ namespace DordaTec.Common
 		}
 
 		/// <summary>
-		/// Sends the key XML and friendly name as JSON; the response status is not checked, so only
-		/// exceptions report a failure.
+		/// Sends the key XML and friendly name as JSON; a non-success status throws like any other
+		/// failure, so a key that was not stored is not used.
 		/// </summary>
 		public void StoreElement(XElement element, string friendlyName)
 		{
@@ -71,6 +72,7 @@ namespace DordaTec.Common
           httpClient.BaseAddress = new Uri(ServerUrlGenerator.StoreDataProtectionInfo_Path);
 					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent(JsonConvert.SerializeObject(prms).ToString(), Encoding.UTF8, "application/json"));
 					HttpResponseMessage httpResponseMessage = postTask.Result;
+					httpResponseMessage.EnsureSuccessStatusCode();
 				}
 			}
 			catch (Exception err)

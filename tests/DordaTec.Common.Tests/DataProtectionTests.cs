@@ -2,6 +2,8 @@ using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.Extensions.DependencyInjection;
 using System;
+using System.Net.Http;
+using System.Xml.Linq;
 using Xunit;
 
 namespace DordaTec.Common.Tests
@@ -28,13 +30,14 @@ namespace DordaTec.Common.Tests
         }
 
         [Fact]
-        public void GetAllElements_NonSuccessGivesNoKeys_UnreachableServerThrows()
+        public void NonSuccessStatusOrUnreachableServer_Throws()
         {
             var resolver = ServerUrlGenerator.BOUrlResolver;
             try
             {
                 ServerUrlGenerator.BOUrlResolver = () => "http://127.0.0.1:5481/no-such-route";
-                Assert.Empty(new DWDataProtectionKeyRepository().GetAllElements());
+                Assert.Throws<HttpRequestException>(() => new DWDataProtectionKeyRepository().GetAllElements());
+                Assert.Throws<HttpRequestException>(() => new DWDataProtectionKeyRepository().StoreElement(new XElement("key"), "key"));
 
                 ServerUrlGenerator.BOUrlResolver = () => "http://127.0.0.1:1";
                 Assert.ThrowsAny<Exception>(() => new DWDataProtectionKeyRepository().GetAllElements());
