@@ -43,16 +43,16 @@ namespace DordaTec.Common.Service
             try
             {
                 var entityType = ObjectType;
+                // For a delete only previous is set, so it is swapped into current to get the type
+                // and ID, whether or not ObjectType is given. This changes the instance's properties.
+                if (current == null)
+                {
+                    var swap = current;
+                    current = previous;
+                    previous = swap;
+                }
                 if (entityType == null)
                 {
-                    // For a delete only previous is set, so it is swapped into current to get the
-                    // type and ID. This changes the instance's properties.
-                    if (current == null)
-                    {
-                        var swap = current;
-                        current = previous;
-                        previous = swap;
-                    }
                     if (current == null)
                     {
                         // With both entities null, an empty record is returned that has no action
@@ -80,8 +80,8 @@ namespace DordaTec.Common.Service
                 auditData.ActionTypeID = Action;
                 if (IDs == null)
                 {
-                    // Needs current to be non-null here; a null ObjectType guarantees that, but an
-                    // explicit ObjectType does not.
+                    // Needs current to be non-null here: the entity, or for a delete the previous
+                    // one swapped in above.
                     auditData.EntityID = current.ID;
                 }
                 auditData.CreatedOn = DateTime.UtcNow;

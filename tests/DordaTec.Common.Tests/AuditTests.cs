@@ -113,6 +113,9 @@ namespace DordaTec.Common.Tests
             Assert.Equal(((string)null, "050"), changes["Phone"]);
             Assert.Equal(("", "AQ=="), changes["Secret"]);
 
+            var typed = new TestAuditInfo { Action = CommonAuditData.ActionType.Delete_Hard, ObjectType = typeof(TestPatient), previous = Previous() }.GetAuditData("uid-5");
+            Assert.Equal((40, "050"), (typed.EntityID, Changes(typed)["Phone"].Data));
+
             var empty = new TestAuditInfo().GetAuditData("uid-4");
             Assert.Null(empty.AuditUID);
             Assert.Empty(empty.SubData);
