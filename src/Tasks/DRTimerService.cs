@@ -142,7 +142,8 @@ namespace DordaTec.Common.Tasks
         }
 
         /// <summary>
-        /// Waits up to 3 minutes (180000 ms) for the service before giving up on it.
+        /// Waits up to 3 minutes (180000 ms) for the service before giving up on it. The thread is a
+        /// background one, so a service that still hangs does not keep the process from exiting.
         /// </summary>
         private void CalledFromAnotherThreadWithTimeut(IDRTimerRequireService service)
         {
@@ -158,6 +159,7 @@ namespace DordaTec.Common.Tasks
                     Console.WriteLine(ex.Message);
                 }
             });
+            thread.IsBackground = true;
 
             thread.Start();
             if (!thread.Join(timeut))
