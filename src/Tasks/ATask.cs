@@ -159,15 +159,14 @@ namespace DordaTec.Common.Tasks
         protected abstract DateTime? GetNextExecuteTime(TaskRunInfo taskRunInfo);
 
         /// <summary>
-        /// The first-run flag is cleared only after Execute returns. An exception rethrows and
-        /// leaves the next call treated as first again.
+        /// Execute clears the first-run flag once a pass has gone through the resources, so a pass
+        /// that fails or returns early before that leaves the next call treated as first again.
         /// </summary>
         public void CallBack()
         {
             try
             {
                 Execute(_executeFirstTime);
-                _executeFirstTime = false;
             }
             catch (Exception ex)
             {
@@ -302,6 +301,7 @@ namespace DordaTec.Common.Tasks
                         taskToRun.Status = TaskRunInfo.EnmStatus.Ready;
                     }
                 }
+                _executeFirstTime = false;
                 var maxCon = DordaTecConfigService.GetConfig().MaxDegreeOfParallelism ?? 0;
                 // Reset so the logged start time excludes the selection phase.
                 started = DateTime.UtcNow;
@@ -408,8 +408,7 @@ namespace DordaTec.Common.Tasks
         }
 
         /// <summary>
-        /// Check-then-add is not atomic. When two threads race, the loser's new instance is
-        /// returned but never stored.
+        /// When two threads race to add the same resource, both get the instance that was stored.
         /// </summary>
         private TaskRunInfo GetRunInfo(int resourceID)
         {
@@ -417,7 +416,7 @@ namespace DordaTec.Common.Tasks
             if (taskRunInfo == null)
             {
                 taskRunInfo = new TaskRunInfo(this, resourceID);
-                _taskRunInfo.TryAdd(resourceID, taskRunInfo);
+                taskRunInfo = _taskRunInfo.GetOrAdd(resourceID, taskRunInfo);
             }
 
             return taskRunInfo;

@@ -93,17 +93,21 @@ namespace DordaTec.Common.Tests
 
 
         [Fact]
-        public void FirstPass_RunsEveryDueTopLevelResourceInParallel_AndLogsStartedThenFinished()
+        public void FirstPass_RunsEveryDueTopLevelResourceInParallel_OnBackgroundThreads_AndLogsStartedThenFinished()
         {
             var scheduler = new TestScheduler { Existing = new TaskSchedulerLog { ID = 55, SchedulerID = 100 } };
             var bothInside = new Barrier(2);
             var parallel = new ConcurrentQueue<bool>();
+            var background = new ConcurrentQueue<bool>();
             var task = new ClientTask(scheduler) { Job = _ => parallel.Enqueue(bothInside.SignalAndWait(TimeSpan.FromSeconds(10))) };
+            task.Next = _ => { background.Enqueue(Thread.CurrentThread.IsBackground); return DateTime.UtcNow.AddSeconds(-1); };
 
             Wait.Until(() => scheduler.Saved.Any(s => s.Status == EnmTaskSchedulerStatus.Finished), 15);
 
             Assert.Equal(new[] { 1, 2 }, task.Runs.OrderBy(r => r));
             Assert.Equal(new[] { true, true }, parallel);
+            Assert.NotEmpty(background);
+            Assert.All(background, Assert.True);
             Assert.Equal(new[] { (55, EnmTaskSchedulerStatus.Started), (55, EnmTaskSchedulerStatus.Finished) }, scheduler.Saved.Select(s => (s.ID, s.Status)).Take(2));
         }
 
@@ -125,7 +129,7 @@ namespace DordaTec.Common.Tests
         }
 
         [Fact]
-        public void ClientIndependentTask_RunsOnce_AndDisabledOrMissingMetadataRunsNothing()
+        public void ClientIndependentTask_RunsOnce_AndDisabledOrMissingMetadataRunsNothing_UntilAFirstPassGoesThrough()
         {
             var globalScheduler = new TestScheduler();
             var global = new GlobalTask(globalScheduler);
@@ -144,6 +148,18 @@ namespace DordaTec.Common.Tests
             Assert.All(failures, f => Assert.Equal(EnmTaskSchedulerStatus.Failed, f.Status));
             Assert.Equal(new int?[] { 1, 2 }, failures.Select(f => f.Crashes));
             Assert.StartsWith("Can't find task meta data. Task: ", failures[0].Error);
+
+            var metaData = (DrMemoryCache.Default.GetCachedData(new Resource(), "TaskMetaData") as List<TaskMetaData>).Single(m => m.ID == 4);
+            metaData.Enabled = true;
+            try
+            {
+                disabled.CallBack();
+                Assert.Equal(new[] { 1, 2 }, disabled.Runs.OrderBy(r => r));
+            }
+            finally
+            {
+                metaData.Enabled = false;
+            }
         }
 
         [Fact]
