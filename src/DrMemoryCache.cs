@@ -190,8 +190,8 @@ namespace DordaTec.Common
 		}
 
 		/// <summary>
-		/// Concurrent callers may each create a cache; TryAdd keeps only one, while the losing
-		/// caller still uses its own instance for that call.
+		/// Concurrent callers may each create a cache; TryAdd keeps only one, and a losing caller
+		/// disposes its own instance and uses the stored one.
 		/// </summary>
 		private MemoryCache GetMCByResourceID(int resourceID)
 		{
@@ -200,7 +200,11 @@ namespace DordaTec.Common
 			if (res == null)
 			{
 				res = new MemoryCache(new MemoryCacheOptions());
-				_caches.TryAdd(resourceID, res);
+				if (!_caches.TryAdd(resourceID, res))
+				{
+					res.Dispose();
+					res = _caches[resourceID];
+				}
 			}
 			return res;
 		}
