@@ -75,6 +75,7 @@ namespace DordaTec.Common.Nodes
         private readonly RegistryRedisConnection _redis;
         private Timer _heartbeatTimer;
         private volatile bool _stopped;
+        private readonly object _heartbeatLocker = new object();
 
         // Last good node list per role, served when Redis is unavailable or a read fails.
         // Lives for the process lifetime only.
@@ -299,38 +300,42 @@ namespace DordaTec.Common.Nodes
 
         private void WriteHeartbeat()
         {
-            // After Deregister sets the stop flag, a timer tick already in flight must not write
-            // the node back in.
-            if (_stopped)
-                return;
-            try
+            // Taken by Deregister too, so a tick that is already writing finishes before the node is
+            // deleted, and after Deregister sets the stop flag no tick writes the node back in.
+            lock (_heartbeatLocker)
             {
-                var db = _redis?.GetDatabase();
-                if (db == null)
-                {
-                    Logger.Log<ServerNodeRegistry>($"{nameof(ServerNodeRegistry)}: Redis unavailable, heartbeat skipped.", LogLevel.Warning);
+                if (_stopped)
                     return;
+                try
+                {
+                    var db = _redis?.GetDatabase();
+                    if (db == null)
+                    {
+                        Logger.Log<ServerNodeRegistry>($"{nameof(ServerNodeRegistry)}: Redis unavailable, heartbeat skipped.", LogLevel.Warning);
+                        return;
+                    }
+
+                    var node = BuildDescriptor();
+
+                    // Value with TTL: disappears if we stop heartbeating (crash / hard kill).
+                    db.StringSet(NodeKey(_role, _nodeId), JsonConvert.SerializeObject(node), TimeSpan.FromSeconds(_ttlSeconds));
+                    // Index entry scored by last-seen unix time so peers can drop stale members.
+                    db.SortedSetAdd(NodesZSetKey(_role), _nodeId, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
                 }
-
-                var node = BuildDescriptor();
-
-                // Value with TTL: disappears if we stop heartbeating (crash / hard kill).
-                db.StringSet(NodeKey(_role, _nodeId), JsonConvert.SerializeObject(node), TimeSpan.FromSeconds(_ttlSeconds));
-                // Index entry scored by last-seen unix time so peers can drop stale members.
-                db.SortedSetAdd(NodesZSetKey(_role), _nodeId, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            }
-            catch (Exception ex)
-            {
-                Logger.ExceptionLog<ServerNodeRegistry>(ex);
+                catch (Exception ex)
+                {
+                    Logger.ExceptionLog<ServerNodeRegistry>(ex);
+                }
             }
         }
 
         /// <summary>Remove this node immediately (also wired to the process exit event).</summary>
         public void Deregister()
         {
-            // The flag is set before the delete so a concurrent heartbeat cannot re-register the
-            // node after removal.
-            _stopped = true;
+            // The flag is set under the heartbeat's lock before the delete, so a concurrent
+            // heartbeat cannot re-register the node after removal.
+            lock (_heartbeatLocker)
+                _stopped = true;
             if (!_canWrite) // a non-publishing instance registered nothing, so there is nothing of its own to remove
                 return;
             try
