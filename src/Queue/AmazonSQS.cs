@@ -18,6 +18,7 @@ namespace DordaTec.Common.Queue
 
         public void Close()
         {
+            _client?.Dispose();
             _client = null;
         }
 
@@ -134,6 +135,8 @@ namespace DordaTec.Common.Queue
                     _credentials = new BasicAWSCredentials(accessKey, secretKey);
                 }
                    
+                // A client from an earlier Initialization is released before it is replaced.
+                Close();
                 if (_credentials != null)
                 {
                     _client = new AmazonSQSClient(_credentials, region);
