@@ -136,12 +136,12 @@ namespace DordaTec.Common.Nodes
 
                 // Picks the largest StartedAtUtc; equal start times are broken by ordinal NodeId
                 // so every caller picks the same node.
-                var oldest = candidates
+                var newest = candidates
                     .OrderByDescending(n => n.StartedAtUtc)
                     .ThenBy(n => n.NodeId, StringComparer.Ordinal)
                     .FirstOrDefault();
 
-                return oldest?.BaseUrl;
+                return newest?.BaseUrl;
             }
             catch(Exception ex)
             {
