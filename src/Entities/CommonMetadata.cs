@@ -122,9 +122,9 @@ namespace DordaTec.Common.Entities
                 // Types from the Resource assembly come second. Because of TryAdd, a name already
                 // taken by the source assembly keeps its first metadata.
                 var resourceAssembly = typeof(Resource).GetTypeInfo().Assembly;
-                var types1 = resourceAssembly.GetTypes()
+                var resourceTypes = resourceAssembly.GetTypes()
                       .Where(t => typeof(BaseEntity).IsAssignableFrom(t));
-                foreach (var t in types1)
+                foreach (var t in resourceTypes)
                 {
                     entityMetadatas.TryAdd(t.Name, GetEntityMetadata(t));
                 }
