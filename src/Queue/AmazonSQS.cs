@@ -38,17 +38,17 @@ namespace DordaTec.Common.Queue
                 receiveMessageRequest.MaxNumberOfMessages = 1;   // 1 message only
 
                 // Blocks on the async call; SQS returns an empty list when no message is waiting.
-                var responce = _client.ReceiveMessageAsync(receiveMessageRequest).Result;
+                var response = _client.ReceiveMessageAsync(receiveMessageRequest).Result;
 
                 string JSONData = string.Empty;
-                if (responce.Messages.Count > 0)
+                if (response.Messages.Count > 0)
                 {
-                    JSONData = responce.Messages[0].Body;
+                    JSONData = response.Messages[0].Body;
 
                     var deleteMessageRequest = new DeleteMessageRequest();
                     deleteMessageRequest.QueueUrl = _queueUrl;
-                    deleteMessageRequest.ReceiptHandle = responce.Messages[0].ReceiptHandle;
-                    var deleteMessageResponse = _client.DeleteMessageAsync(deleteMessageRequest).Result;
+                    deleteMessageRequest.ReceiptHandle = response.Messages[0].ReceiptHandle;
+                    _client.DeleteMessageAsync(deleteMessageRequest).Wait();
                 }
 
                 return JSONData;
@@ -74,9 +74,9 @@ namespace DordaTec.Common.Queue
                 mess.QueueUrl = _queueUrl;
                 mess.MessageBody = JSONData;
 
-                 var sendMessageResponse = _client
+                _client
                     .SendMessageAsync(mess)
-                    .Result;
+                    .Wait();
 
                 return true;
             }
@@ -84,20 +84,20 @@ namespace DordaTec.Common.Queue
             {
                 // Logs every inner exception message too, since SDK errors often carry the cause
                 // in inner exceptions.
-                Logger.Log<AmazonSQS>(GenerateListAllInnterExceptions(ex), Microsoft.Extensions.Logging.LogLevel.Error, 393051);
+                Logger.Log<AmazonSQS>(GenerateListAllInnerExceptions(ex), Microsoft.Extensions.Logging.LogLevel.Error, 393051);
                 Logger.ExceptionLog<AmazonSQS>(ex, 393052);
             }
 
             return false;
         }
 
-        private string GenerateListAllInnterExceptions(Exception exc)
+        private string GenerateListAllInnerExceptions(Exception exc)
         {
             StringBuilder sb = new StringBuilder(exc.Message);
 
-            for (Exception exc1 = exc.InnerException; exc1 != null; exc1 = exc1.InnerException)
+            for (Exception inner = exc.InnerException; inner != null; inner = inner.InnerException)
             {
-                sb.AppendLine(exc1.Message);
+                sb.AppendLine(inner.Message);
             }
 
             return sb.ToString();
@@ -158,7 +158,7 @@ namespace DordaTec.Common.Queue
                 }
                 else
                 {
-                    _queueUrl = DordaTecConfigService.GetConfig().QueueSettings.URL;
+                    _queueUrl = settings.URL;
                 }
 
 
