@@ -168,7 +168,7 @@ namespace DordaTec.Common.Broadcasting
 
         private void StartListener()
         {
-            _threadListener = new Thread(Listing);
+            _threadListener = new Thread(Listening);
             _threadListener.Start();
         }
 
@@ -205,7 +205,7 @@ namespace DordaTec.Common.Broadcasting
             }
         }
 
-        private void Listing(object obj)
+        private void Listening(object obj)
         {
             while (!_stopWork)
             {
@@ -224,9 +224,8 @@ namespace DordaTec.Common.Broadcasting
                         IPEndPoint localListen = new IPEndPoint(ipAddress, _listenerPort.Value);
                         while (!_stopWork)
                         {
-                            string returnData = "";
                             Byte[] data = listener.Receive(ref localListen);
-                            returnData = DeserializeData(data);
+                            string returnData = DeserializeData(data);
                             _receivedData.Enqueue(returnData);
 
                             // Pulse must be taken under the same lock the eventer waits on.
