@@ -32,7 +32,7 @@ namespace DordaTec.Common.Tasks
 
         private readonly List<TimerData> _timerDatas;
 
-        #endregion MemberseckList
+        #endregion members & consts
 
         #region Properties
 
@@ -113,27 +113,27 @@ namespace DordaTec.Common.Tasks
             int min = _delay;
             lock (_locker)
             {
-                foreach (var timerDate in _timerDatas.ToList())
+                foreach (var timerData in _timerDatas.ToList())
                 {
                     // Uses local time, unlike the UTC used by ATask.
-                    if ((DateTime.Now - timerDate.LastCall).TotalSeconds > timerDate.DelayInSeconds)
+                    if ((DateTime.Now - timerData.LastCall).TotalSeconds > timerData.DelayInSeconds)
                     {                        
                         try
                         {
-                            CalledFromAnotherThreadWithTimeut(timerDate.Service);
+                            CalledFromAnotherThreadWithTimeout(timerData.Service);
                         }
                         catch (Exception ex)
                         {
                             Console.WriteLine(ex.Message);
                         }
-                        if (timerDate.Once)
+                        if (timerData.Once)
                         {
-                            timerDate.ToRemove = true;
+                            timerData.ToRemove = true;
                         }
-                        timerDate.LastCall = DateTime.Now;
+                        timerData.LastCall = DateTime.Now;
                     }
                     // Negative when an entry is overdue; the caller raises it to at least 1.
-                    min = (int)Math.Min(min, timerDate.DelayInSeconds - (DateTime.Now - timerDate.LastCall).TotalSeconds);
+                    min = (int)Math.Min(min, timerData.DelayInSeconds - (DateTime.Now - timerData.LastCall).TotalSeconds);
                 }
                 _timerDatas.RemoveAll(t => t.ToRemove);
             }
@@ -145,9 +145,9 @@ namespace DordaTec.Common.Tasks
         /// Waits up to 3 minutes (180000 ms) for the service before giving up on it. The thread is a
         /// background one, so a service that still hangs does not keep the process from exiting.
         /// </summary>
-        private void CalledFromAnotherThreadWithTimeut(IDRTimerRequireService service)
+        private void CalledFromAnotherThreadWithTimeout(IDRTimerRequireService service)
         {
-            var timeut = 180000; //3 minutes
+            var timeout = 180000; //3 minutes
             Thread thread = new Thread(() =>
             {
                 try
@@ -162,7 +162,7 @@ namespace DordaTec.Common.Tasks
             thread.IsBackground = true;
 
             thread.Start();
-            if (!thread.Join(timeut))
+            if (!thread.Join(timeout))
             { 
                 Console.WriteLine("Service " + service.GetType().ToString() + " hunged.");
                 // Thread.Abort throws PlatformNotSupportedException on .NET Core and later;

@@ -33,7 +33,7 @@ namespace DordaTec.Common.Tasks
         private DateTime? _firstSignalDateTime;
         private EnmStatus _status;
 
-        #endregion MemberseckList
+        #endregion members & consts
 
         #region Properties
 
