@@ -21,7 +21,7 @@ namespace DordaTec.Common.Service
         /// </summary>
         protected const int keyAllSubjects = 0;
 
-        private static object _locker1 = new Object();
+        private static object _locker = new Object();
         private static MD _entitiesMetadata = default(MD);
         private static Assembly _sourceAssembly = null;
         private static string _memoryCacheKey = null;
@@ -38,8 +38,7 @@ namespace DordaTec.Common.Service
         {
             // Reads through the memory cache, which calls LoadData on a miss because this service
             // registers itself as the holder for the key.
-            var cacheData = DrMemoryCache.Default.GetCachedData(resource, _memoryCacheKey) as ConcurrentDictionary<int, MD>;
-            return cacheData;
+            return DrMemoryCache.Default.GetCachedData(resource, _memoryCacheKey) as ConcurrentDictionary<int, MD>;
         }
 
         protected static void Init(Assembly sourceAssembly, string memoryCacheKey)
@@ -178,7 +177,7 @@ namespace DordaTec.Common.Service
             return metadata;
         }
 
-        public object LoadData(Resource resource, string key, object prms, ref int? refTtimeLifeinSeconds)
+        public object LoadData(Resource resource, string key, object prms, ref int? refTimeLifeinSeconds)
         {
             return LoadMetadata(resource);
         }
