@@ -64,7 +64,7 @@ namespace DordaTec.Common.Service
                 var auditData = new T();
                 auditData.AuditUID = uid;
                 auditData.IDs = IDs;
-                var entityName = entityType.Name.ToString();
+                var entityName = entityType.Name;
 
 
                 auditData.EntityType = GetEntityType(entityName);
