@@ -449,8 +449,7 @@ namespace DordaTec.Common.Tasks
         {
             lock (_locker)
             {
-                var copy = JsonConvert.DeserializeObject<TaskSchedulerLog>(JsonConvert.SerializeObject(_taskSchedulerLog));
-                return copy;
+                return JsonConvert.DeserializeObject<TaskSchedulerLog>(JsonConvert.SerializeObject(_taskSchedulerLog));
             }
             
         }
