@@ -52,14 +52,13 @@ namespace DordaTec.Common.Notification
 
             try
             {
-                string data = messageUniqueID;
                 return new MessageUniqueIDData()
                 {
-                    ClientID = Int32.Parse(data.Substring(0, 8), System.Globalization.NumberStyles.HexNumber),
-                    MessageID = Int32.Parse(data.Substring(8, 8), System.Globalization.NumberStyles.HexNumber),
-                    EntityID = Int32.Parse(data.Substring(16, 8), System.Globalization.NumberStyles.HexNumber),
-                    EntityType = Int32.Parse(data.Substring(24, 8), System.Globalization.NumberStyles.HexNumber),
-                    Env = (Environment)Int32.Parse(data.Substring(32, 8), System.Globalization.NumberStyles.HexNumber)
+                    ClientID = Int32.Parse(messageUniqueID.Substring(0, 8), System.Globalization.NumberStyles.HexNumber),
+                    MessageID = Int32.Parse(messageUniqueID.Substring(8, 8), System.Globalization.NumberStyles.HexNumber),
+                    EntityID = Int32.Parse(messageUniqueID.Substring(16, 8), System.Globalization.NumberStyles.HexNumber),
+                    EntityType = Int32.Parse(messageUniqueID.Substring(24, 8), System.Globalization.NumberStyles.HexNumber),
+                    Env = (Environment)Int32.Parse(messageUniqueID.Substring(32, 8), System.Globalization.NumberStyles.HexNumber)
                 };
             }
             catch (Exception ex)
