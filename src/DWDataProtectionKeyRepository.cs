@@ -23,8 +23,6 @@ namespace DordaTec.Common
 			{
 				using (HttpClient httpClient = new HttpClient())
 				{
-					DordaTecConfig config = DordaTecConfigService.GetConfig();
-
           httpClient.BaseAddress = new Uri(ServerUrlGenerator.GetAllDataProtectionInfos_Path);
 
 					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent("", Encoding.UTF8, "application/json"));
@@ -66,11 +64,10 @@ namespace DordaTec.Common
 				prms.Element = element;
 				prms.Key = friendlyName;
 
-        DordaTecConfig config = DordaTecConfigService.GetConfig();
 				using (HttpClient httpClient = new HttpClient())
         {
           httpClient.BaseAddress = new Uri(ServerUrlGenerator.StoreDataProtectionInfo_Path);
-					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent(JsonConvert.SerializeObject(prms).ToString(), Encoding.UTF8, "application/json"));
+					var postTask = httpClient.PostAsync(httpClient.BaseAddress, new StringContent(JsonConvert.SerializeObject(prms), Encoding.UTF8, "application/json"));
 					HttpResponseMessage httpResponseMessage = postTask.Result;
 					httpResponseMessage.EnsureSuccessStatusCode();
 				}
