@@ -94,7 +94,6 @@ namespace DordaTec.Common
 
 				// Caching is work
 				MemoryCache cache = GetMCByResourceID(resource.ID);
-				_caches.TryGetValue(resource.ID, out cache);
 
 				object data = null;
 				// A cached null is treated as a miss, so keys whose holder returns null are
