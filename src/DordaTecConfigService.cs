@@ -54,8 +54,6 @@ namespace DordaTec.Common
               .AddEnvironmentVariables();
 
             // Later sources win, so environment variables override every JSON file.
-            builder.AddEnvironmentVariables();
-
             _configuration = builder.Build();
 
             // Binding happens once; a later reload of appsettings.json does not update this
