@@ -38,7 +38,7 @@ namespace DordaTec.Common.Nodes
                                     .SetBasePath(Directory.GetCurrentDirectory())
                                     .AddJsonFile("appsettings.json", optional: true)
                                     .AddJsonFile($"appsettings.{currentEnvironment}.json", optional: true)
-                                    .AddJsonFile($"hosting.json", optional: true)
+                                    .AddJsonFile("hosting.json", optional: true)
                                     .AddEnvironmentVariables()
                                     .Build();
                             }
