@@ -70,9 +70,9 @@ namespace DordaTec.Common.Service
         {
             T data = auditInfo.GetAuditData(_uidAudit);
 
-            string AuditTaskType = DordaTecConfigService.GetConfig().PluginDefinitions.AuditTask;
+            string auditTaskType = DordaTecConfigService.GetConfig().PluginDefinitions.AuditTask;
 
-            return (bool)Type.GetType(AuditTaskType).GetMethod("CreateTaskJob", BindingFlags.Public | BindingFlags.Static)
+            return (bool)Type.GetType(auditTaskType).GetMethod("CreateTaskJob", BindingFlags.Public | BindingFlags.Static)
                 .Invoke(null, new object[] { GetResource(), JsonConvert.SerializeObject(data), _userID });
         }
 
