@@ -11,9 +11,6 @@ namespace DordaTec.Common.Config
         /// </summary>
         public int? ListenPort { get; set; }
         public int SenderPort { get; set; }
-        /// <summary>
-        /// Likely seconds or milliseconds; the unit is not set here.
-        /// </summary>
         public int RefreshTargetsInterval { get; set; }
     }
 }
