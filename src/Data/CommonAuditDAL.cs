@@ -103,7 +103,7 @@ namespace DordaTec.Common.Data
                             // IDs are processed in chunks of at most 500 so each IN list stays
                             // bounded. For example, 1203 IDs give chunks of 500, 500 and 203. The
                             // count is clamped so the last chunk never runs past the end.
-                            var Ids = ad.IDs.GetRange(offset, Math.Min(500, ad.IDs.Count() - offset));
+                            var chunkIDs = ad.IDs.GetRange(offset, Math.Min(500, ad.IDs.Count() - offset));
                             //Lưu giá trị cũ của từng cột
                             foreach (var sub in ad.SubData)
                             {
@@ -120,7 +120,7 @@ namespace DordaTec.Common.Data
                                 p.Add("@FieldName", sub.FieldName, DbType.String, ParameterDirection.Input);
                                 p.Add("@Value", sub.Data, DbType.String, ParameterDirection.Input);
                                 // Dapper expands the ID list into the IN clause.
-                                p.Add("@IDS", Ids, null, null);
+                                p.Add("@IDS", chunkIDs, null, null);
                                 con.Query(sql.ToString(), p, trans, true, commandType: CommandType.Text);
                             }
 
@@ -135,7 +135,7 @@ namespace DordaTec.Common.Data
                                                     WHERE ID IN @IDS ");
                                 p = new DynamicParameters();
                                 p.Add("@Value", sub.Data, DbType.String, ParameterDirection.Input);
-                                p.Add("@IDS", Ids, null, null);
+                                p.Add("@IDS", chunkIDs, null, null);
                                 con.Query(sql.ToString(), p, trans, true, commandType: CommandType.Text);
                             }
 
@@ -148,7 +148,7 @@ namespace DordaTec.Common.Data
                                                     WHERE t.ID IN @IDS ");
                             p = new DynamicParameters();
                             p.Add("@AuditID", id, DbType.Int32, ParameterDirection.Input);
-                            p.Add("@IDS", Ids, null, null);
+                            p.Add("@IDS", chunkIDs, null, null);
                             con.Query(sql.ToString(), p, trans, true, commandType: CommandType.Text);
                         }
 
