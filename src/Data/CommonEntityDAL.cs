@@ -167,7 +167,7 @@ namespace DordaTec.Common.Data
         /// <param name="FieldName"></param>
         /// <param name="Property"></param>
         /// <param name="value"></param>
-        public async Task UpdateJsonValue( int userID, string FieldName, string Property, string value)
+        public async Task UpdateJsonValue( int id, string FieldName, string Property, string value)
         {
             // Without a named Table attribute on T, the method does nothing.
             var info = typeof(T).GetTypeInfo().GetCustomAttribute<TableAttribute>();
@@ -185,7 +185,7 @@ namespace DordaTec.Common.Data
             using (IDbConnection con = GetConnection())
             {
                 con.Open();
-                await con.ExecuteAsync(query, new {Data= value, ID= userID, Path = "$." + Property});
+                await con.ExecuteAsync(query, new {Data= value, ID= id, Path = "$." + Property});
             }
         }
 
