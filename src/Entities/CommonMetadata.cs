@@ -71,7 +71,7 @@ namespace DordaTec.Common.Entities
         {
             _sourceAssembly = assembly;
         }
-        #endregion Method
+        #endregion Methods
 
         public EMD this[string TypeName]
         {
@@ -197,12 +197,12 @@ namespace DordaTec.Common.Entities
         }
         private void FillAttributedProperties(PropertyInfo Property, ref EntityMetadataField Field)
         {
-            #region Dapper.Contrib attrubutes
+            #region Dapper.Contrib attributes
             if (Property.GetCustomAttribute<ComputedAttribute>() != null)
             {
                 Field.Computed = true;
             }
-            #endregion Dapper.Contrib attrubutes
+            #endregion Dapper.Contrib attributes
             var metadataFieldProperties = typeof(EntityMetadataField).GetProperties();
             // Each DWFieldAttribute property is copied onto the field property of the same name.
             // Names with no match are skipped, and a type mismatch makes SetValue throw.
